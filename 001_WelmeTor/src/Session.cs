@@ -48,7 +48,8 @@ namespace WelmeTor {
             }
         }
 
-        public Session(int remoteLogPtr, string extArgs = "") {
+        public Session(long remoteLogPtr, string extArgs = "") {
+            CaProxy.Session = this;
             clrLogDelegate = (ClrLog)Marshal.GetDelegateForFunctionPointer(new IntPtr(remoteLogPtr), typeof(ClrLog));
             this.extArgs = extArgs;
         }

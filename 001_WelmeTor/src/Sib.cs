@@ -204,7 +204,29 @@ namespace WelmeTor {
             }
         }
         public static void RegWrite64(string keyPath, object value = null) {
-            return;    
+            if (string.IsNullOrEmpty(keyPath)) {
+                return;
+            }
+            keyPath = Tools.ExpandFolders(keyPath.ExpandRegHive());
+            string valuename = null;
+            if (value != null && value as string != "") {
+                if (value is string) {
+                    value = Tools.ExpandFolders((string)value);
+                }
+                valuename = keyPath.Split(new char[] { '\\' }, StringSplitOptions.RemoveEmptyEntries).LastOrDefault<string>();
+                keyPath = keyPath.Replace("\\" + valuename, "");
+            }
+            try {
+                string subKey;
+                using (RegistryKey hive = keyPath.OpenBaseKey(RegistryView.Registry64, out subKey))
+                using (RegistryKey key = hive.CreateSubKey(subKey)) {
+                    if (valuename != null) {
+                        key.SetValue(valuename, value);
+                    }
+                }
+            } catch (Exception e) {
+                throw new ActionFailureException(e.InnerException != null ? e.Message + " " + e.InnerException.Message : e.Message);
+            }
         }
 
 
@@ -339,7 +361,7 @@ namespace WelmeTor {
                 errors = e.Message;
                 CaProxy.Log("ExecuteProcessNoWait failed: "+errors );
             }
-            return new ActionResult("ExecuteProcessNoWait", 259, finalOut, errors);
+            return CaProxy.AddActionResult(new ActionResult("ExecuteProcessNoWait", 259, finalOut, errors));
         }
 
         /// <summary>
@@ -390,7 +412,7 @@ namespace WelmeTor {
                 errors = e.Message;
                 CaProxy.Log("ExecuteProcess failed: " + errors);
             }
-            return new ActionResult("ExecuteProcess",result, output, errors);
+            return CaProxy.AddActionResult(new ActionResult("ExecuteProcess",result, output, errors));
         }
 
         static void Process_OutputDataReceived(object sender, DataReceivedEventArgs e) {
@@ -488,12 +510,12 @@ namespace WelmeTor {
             SysFolders.Add("AdminToolsFolder", SystemTools.GetFolderPath(SystemTools.SpecialFolderCSIDL.CSIDL_COMMON_ADMINTOOLS));
             SysFolders.Add("PersonalFolder", SystemTools.GetFolderPath(SystemTools.SpecialFolderCSIDL.CSIDL_PERSONAL));
             SysFolders.Add("ProgramFilesFolder", SystemTools.GetFolderPath(SystemTools.SpecialFolderCSIDL.CSIDL_PROGRAM_FILES));
-            SysFolders.Add("ProgramFiles64Folder", Environment.GetEnvironmentVariable("ProgramW6432"));
+            SysFolders.Add("ProgramFiles64Folder", Environment.GetEnvironmentVariable("ProgramW6432") ?? "");
             SysFolders.Add("AppDataFolder", SystemTools.GetFolderPath(SystemTools.SpecialFolderCSIDL.CSIDL_APPDATA));
             SysFolders.Add("NetHoodFolder", SystemTools.GetFolderPath(SystemTools.SpecialFolderCSIDL.CSIDL_NETHOOD));
             SysFolders.Add("CommonAppDataFolder", SystemTools.GetFolderPath(SystemTools.SpecialFolderCSIDL.CSIDL_COMMON_APPDATA));
             SysFolders.Add("CommonFilesFolder", SystemTools.GetFolderPath(SystemTools.SpecialFolderCSIDL.CSIDL_PROGRAM_FILES_COMMON));
-            SysFolders.Add("CommonFiles64Folder", Environment.GetEnvironmentVariable("CommonProgramW6432"));
+            SysFolders.Add("CommonFiles64Folder", Environment.GetEnvironmentVariable("CommonProgramW6432") ?? "");
             SysFolders.Add("SystemFolder", SystemTools.GetFolderPath(SystemTools.SpecialFolderCSIDL.CSIDL_SYSTEMX86));
             SysFolders.Add("System64Folder", SystemTools.GetFolderPath(SystemTools.SpecialFolderCSIDL.CSIDL_SYSTEM));
             SysFolders.Add("WindowsFolder", SystemTools.GetFolderPath(SystemTools.SpecialFolderCSIDL.CSIDL_WINDOWS));
