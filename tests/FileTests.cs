@@ -52,7 +52,7 @@ namespace WelmeTor.Tests {
             Sib.CreateShortcut(link, "/opt/app/app.exe", "--quiet", "/opt/app", "The app");
             string raw = Encoding.GetEncoding(28591).GetString(File.ReadAllBytes(link));
             Assert.StartsWith("L\0\0\0\u0001\u0014\u0002\0", raw);
-            Assert.Contains("/opt/app/app.exe\0", raw);
+            Assert.Equal(0x4C + 0x2D, raw.IndexOf("/opt/app/app.exe\0"));  // after the header, LinkInfo's header and VolumeID
             foreach (string text in new[] { "The app", "/opt/app", "--quiet" }) {
                 Assert.Contains((char)text.Length + "\0" + Encoding.GetEncoding(28591).GetString(Encoding.Unicode.GetBytes(text)), raw);
             }
@@ -101,7 +101,7 @@ namespace WelmeTor.Tests {
                 archive.AddEntry("../outside.txt", "x");
                 archive.Save(evil);
             }
-            Assert.Throws<ActionFailureException>(() => Zip.ExpandZIP(evil, Path.Combine(dir, "expanded")));
+            Assert.Contains("outside target folder", Assert.Throws<ActionFailureException>(() => Zip.ExpandZIP(evil, Path.Combine(dir, "expanded"))).Message);
             Assert.False(File.Exists(Path.Combine(dir, "outside.txt")));
             Assert.Throws<ActionFailureException>(() => Zip.ExpandZIP(Path.Combine(dir, "missing.zip"), dir));
         }

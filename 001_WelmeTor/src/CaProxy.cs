@@ -26,7 +26,7 @@ namespace WelmeTor {
         /// <summary>
         /// Hand the result of an action step to the current session
         /// </summary>
-        public static ActionResult AddActionResult(ActionResult result) {
+        internal static ActionResult AddActionResult(ActionResult result) {
             if (Session != null) {
                 Session.AddActionResult(result.ActionName, result.ExitCode, result.Out, result.Errors);
             }

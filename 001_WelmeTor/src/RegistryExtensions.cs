@@ -33,7 +33,7 @@ namespace WelmeTor {
         /// <summary>
         /// Open the hive of a key path in the given registry view; subKey is the rest of the path
         /// </summary>
-        public static RegistryKey OpenBaseKey(this string keyPath, RegistryView view, out string subKey) {
+        internal static RegistryKey OpenBaseKey(this string keyPath, RegistryView view, out string subKey) {
             string[] parts = keyPath.ExpandRegHive().Split(new char[] { '\\' }, 2);
             RegistryHive hive;
             if (!Hives.TryGetValue(parts[0], out hive)) {
