@@ -27,6 +27,7 @@ class Program {
         string zip = Path.Combine(Path.GetTempPath(), "welmetor-example.zip");
         try {
             Zip.PackingZIP(args[0], zip);
+            Sib.DeleteDir(target, true);
             Zip.ExpandZIP(zip, target);
             Sib.RegWrite(@"HKCU\Software\WelmeTor\Example\Target", target);
             Sib.CreateShortcut(target + "\\program.lnk", args[2], args.Length > 3 ? args[3] : null, target, "Example program");
