@@ -69,13 +69,15 @@ namespace System.ServiceProcess {
         public void WaitForStatus(ServiceControllerStatus desiredStatus, TimeSpan timeout) {
             DateTime end = DateTime.UtcNow + timeout;
             int[] status = new int[7];
-            Call("query", service => QueryServiceStatus(service, status));
-            while (status[1] != (int)desiredStatus) {
+            for (;;) {
+                Call("query", service => QueryServiceStatus(service, status));
+                if (status[1] == (int)desiredStatus) {
+                    return;
+                }
                 if (DateTime.UtcNow > end) {
                     throw new TimeoutException("Service " + name + " did not reach " + desiredStatus);
                 }
                 Thread.Sleep(100);
-                Call("query", service => QueryServiceStatus(service, status));
             }
         }
 

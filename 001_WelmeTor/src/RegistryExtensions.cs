@@ -59,13 +59,14 @@ namespace WelmeTor {
         public static void DeleteValue(this string valPath, bool throwOnMissing) {
             string keyPath = valPath.TrimEnd('\\');
             int end = keyPath.LastIndexOf('\\');
+            string keyName = keyPath.Substring(0, end);
             string subKey;
-            using (RegistryKey hive = keyPath.Substring(0, end).OpenBaseKey(RegistryView.Default, out subKey))
+            using (RegistryKey hive = keyName.OpenBaseKey(RegistryView.Default, out subKey))
             using (RegistryKey key = hive.OpenSubKey(subKey, true)) {
                 if (key != null) {
                     key.DeleteValue(keyPath.Substring(end + 1), throwOnMissing);
                 } else if (throwOnMissing) {
-                    throw new ArgumentException("Registry key not exists " + keyPath.Substring(0, end));
+                    throw new ArgumentException("Registry key not exists " + keyName);
                 }
             }
         }
