@@ -14,13 +14,15 @@ namespace WelmeTor.Tests {
             try {
                 Sib.RegWrite(@"HKCU\" + TestKey + @"\Fonts", "[FontsFolder]x");
                 Sib.RegWrite(@"HKEY_CURRENT_USER\" + TestKey + @"\Empty");
-                Sib.RegWrite64(@"HKCU\" + TestKey + @"\Wide", "64");
+                Sib.RegWrite(@"HKCU\" + TestKey + @"\Soft", "1");
+                Sib.RegWrite64(@"HKCU\" + TestKey + @"\Welme", "64");
                 using (RegistryKey key = Registry.CurrentUser.OpenSubKey(TestKey)) {
                     Assert.Equal(Tools.ExpandPath("[FontsFolder]x"), key.GetValue("Fonts"));
                     Assert.NotNull(key.OpenSubKey("Empty"));
+                    Assert.Equal("1", key.GetValue("Soft"));
                 }
                 using (RegistryKey key = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64).OpenSubKey(TestKey)) {
-                    Assert.Equal("64", key.GetValue("Wide"));
+                    Assert.Equal("64", key.GetValue("Welme"));
                 }
                 Sib.RegDeleteValue(@"HKCU\" + TestKey + @"\Fonts");
                 Assert.Null(Registry.GetValue(@"HKEY_CURRENT_USER\" + TestKey, "Fonts", null));
@@ -37,9 +39,11 @@ namespace WelmeTor.Tests {
             string name = "wt" + Guid.NewGuid().ToString("N").Substring(0, 10);
             File.Copy("/bin/sleep", Path.Combine(dir, name));
             Process.Start("/bin/chmod", "+x " + Path.Combine(dir, name)).WaitForExit();
-            using (Process process = Process.Start(Path.Combine(dir, name), "30")) {
+            using (Process process = Process.Start(Path.Combine(dir, name), "30"))
+            using (Process other = Process.Start(Path.Combine(dir, name), "30")) {
                 Sib.KillProcess(name);
                 Assert.True(process.WaitForExit(5000));
+                Assert.True(other.WaitForExit(5000));
             }
         }
 

@@ -187,7 +187,7 @@ namespace WelmeTor {
                 if (String.IsNullOrEmpty(valuename)) {
                     throw new ActionFailureException("Invalid reg key "+keyPath);
                 }
-                string keyname = keyPath.Replace("\\"+valuename, "");
+                string keyname = keyPath.Remove(keyPath.LastIndexOf("\\" + valuename, StringComparison.Ordinal), valuename.Length + 1);
                 try {
                     Registry.SetValue(keyname, valuename, value);
                 } catch (Exception e) {
@@ -214,7 +214,7 @@ namespace WelmeTor {
                     value = Tools.ExpandFolders((string)value);
                 }
                 valuename = keyPath.Split(new char[] { '\\' }, StringSplitOptions.RemoveEmptyEntries).LastOrDefault<string>();
-                keyPath = keyPath.Replace("\\" + valuename, "");
+                keyPath = keyPath.Remove(keyPath.LastIndexOf("\\" + valuename, StringComparison.Ordinal), valuename.Length + 1);
             }
             try {
                 string subKey;
@@ -282,7 +282,6 @@ namespace WelmeTor {
                 Process[] proc = Process.GetProcessesByName(name);
                 for (int i = 0; i < proc.Length; i++) {
                     proc[i].Kill();
-                    break;
                 }
             } catch (Exception) {
 
