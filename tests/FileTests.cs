@@ -90,11 +90,11 @@ namespace WelmeTor.Tests {
 
         [Fact]
         public void ZipPacksExpandsAndRefusesEntriesOutside() {
-            MakeFile(Path.Combine("packed", "sub", "a.txt"), "a");
+            MakeFile(Path.Combine("packed", "sub", "файл.txt"), "a");
             string zip = Path.Combine(dir, "packed.zip");
             Zip.PackingZIP(Path.Combine(dir, "packed"), zip);
             Zip.ExpandZIP(zip, Path.Combine(dir, "expanded"));
-            Assert.Equal("a", File.ReadAllText(Path.Combine(dir, "expanded", "sub", "a.txt")));
+            Assert.Equal("a", File.ReadAllText(Path.Combine(dir, "expanded", "sub", "файл.txt")));
 
             string evil = Path.Combine(dir, "evil.zip");
             using (Ionic.Zip.ZipFile archive = new Ionic.Zip.ZipFile()) {

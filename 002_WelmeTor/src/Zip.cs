@@ -33,7 +33,8 @@ namespace WelmeTor
                 string base_full = Path.GetFullPath(
                     string.IsNullOrEmpty(dir_path) ? "." : dir_path);
 
-                using (ZipFile zip = ZipFile.Read(path_zip))
+                using (ZipFile zip = ZipFile.Read(path_zip,
+                    new ReadOptions { Encoding = Encoding.GetEncoding("cp866") }))
                 {
                     foreach (ZipEntry zip_e in zip)
                     {
