@@ -44,7 +44,7 @@ namespace WelmeTor {
                     return new ActionResult("", 0, "", "");
                 }
 
-                return lastResult as ActionResult;
+                return lastResult;
             }
         }
 

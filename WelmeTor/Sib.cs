@@ -341,7 +341,6 @@ namespace WelmeTor {
         /// <param name="args">Optional arguments</param>
         public static ActionResult ExecuteProcessNoWait(string filename, string args=null) {
             string errors = "";
-            string finalOut = "";
             filename = Tools.ExpandPath(filename);
             args = Tools.ExpandPath(args);
             CaProxy.Log("start: " + filename + " " + args);
@@ -360,7 +359,7 @@ namespace WelmeTor {
                 errors = e.Message;
                 CaProxy.Log("ExecuteProcessNoWait failed: "+errors );
             }
-            return CaProxy.AddActionResult(new ActionResult("ExecuteProcessNoWait", 259, finalOut, errors));
+            return CaProxy.AddActionResult(new ActionResult("ExecuteProcessNoWait", 259, "", errors));
         }
 
         /// <summary>
